@@ -261,7 +261,7 @@ public class Comm_BT : MonoBehaviour {
 	void OnApplicationQuit() {
 		
 		sp.Close ();
-		
+		closeSocket ();
 	}
 	
 	
@@ -313,6 +313,7 @@ public class Comm_BT : MonoBehaviour {
 	// Socket methods --------->
 	public void setupSocket() {
 		try {
+			Port = int.Parse(prtNo);
 			mySocket = new TcpClient(Host, Port);
 			theStream = mySocket.GetStream();
 			theWriter = new StreamWriter(theStream);	
@@ -329,6 +330,7 @@ public class Comm_BT : MonoBehaviour {
 	
 	public static void setupSocket2() {
 		try {
+			Port = int.Parse(prtNo);
 			mySocket = new TcpClient(Host, Port);
 			theStream = mySocket.GetStream();
 			theWriter = new StreamWriter(theStream);	
