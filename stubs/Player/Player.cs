@@ -46,9 +46,14 @@ public class Player {
 		shown = GUI.labels.ToList();
 		Transform robot = scripts[1].transform;
 		string now = "Robot at " + robot.position + " heading " + robot.eulerAngles.y;
-		if(now != pose && (Robot.commandInt == 0 || Robot.commandInt == 6)){
+		if(now != pose && idle()){
 			Debug.Log(pose = now);
 		}
+	}
+
+	// No move, turn or sense under way (Restart keeps commandInt at 6)
+	static bool idle(){
+		return Robot.commandInt == 0 || Robot.commandInt == 6;
 	}
 
 	// A script's exception is logged and the frame goes on, as in Unity
@@ -69,7 +74,7 @@ public class Player {
 		while(true){
 			// A line waits for a frame with no input, and while the robot is in an action
 			string line = null;
-			if(Input.inputString == null && (Robot.commandInt == 0 || Robot.commandInt == 6) && typed.TryDequeue(out line) && (line == null || line.Trim() == "quit")){
+			if(Input.inputString == null && idle() && typed.TryDequeue(out line) && (line == null || line.Trim() == "quit")){
 				break;
 			}
 			step(line == null ? null : line.Trim());
