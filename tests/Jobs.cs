@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
@@ -35,6 +36,14 @@ public class Jobs : IDisposable {
 			Player.step(frames++ == 0 ? input : null);
 		}while(Robot.commandInt != 0);
 		return frames;
+	}
+
+	// Frames until what was sent from outside has come in and been acted on
+	static void until(Func<bool> done){
+		for(int frame = 0; !done() && frame < 100; frame++){
+			Player.step(null);
+			Thread.Sleep(20);
+		}
 	}
 
 	// Where the obstacles are that are highlighted red, or green
@@ -81,10 +90,12 @@ public class Jobs : IDisposable {
 		Player.step("Manual Mode");
 		robot.position = new Vector3(-1f, 0.5f, -1.5f);
 		foreach(string[] turn in new[]{ new[]{ "RightArrow", "(1.0, 0.5, -1.5)" }, new[]{ "LeftArrow", "(-1.0, 0.5, 0.5)" }, new[]{ "LeftArrow", "(-3.0, 0.5, -1.5)" }, new[]{ "LeftArrow", "(-1.0, 0.5, -3.5)" } }){
-			act(turn[0]);
-			Player.step("Load Map From File");
-			act("Space");
-			Assert.Equal(new[]{ turn[1] }, lit(false));
+			// The turn's own sense and the next one see the side faced after the turn
+			foreach(string key in new[]{ turn[0], "Space" }){
+				Player.step("Load Map From File");
+				act(key);
+				Assert.Equal(new[]{ turn[1] }, lit(false));
+			}
 		}
 	}
 
@@ -106,9 +117,11 @@ public class Jobs : IDisposable {
 		StreamReader reader = new StreamReader(link.GetStream());
 		StreamWriter writer = new StreamWriter(link.GetStream()){ AutoFlush = true };
 		Assert.Equal("START", reader.ReadLine());
+		// A frame goes on while the algorithm sends nothing
+		Assert.True(Task.Run(() => Player.step(null)).Wait(2000));
 		foreach(string[] command in new[]{ new[]{ "s", "|" }, new[]{ "u", "6,2|" } }){
 			writer.WriteLine(command[0]);
-			act(null);
+			until(() => link.Available > 0);
 			Assert.Equal(command[1], reader.ReadLine());
 		}
 		Assert.Equal("(-8.0, 0.5, -7.5)", robot.position.ToString());
@@ -139,12 +152,16 @@ public class Jobs : IDisposable {
 			}
 			using FileStream tablet = new FileStream("android", FileMode.Open, FileAccess.ReadWrite, FileShare.ReadWrite, 1);
 			Player.step("Android Mode");
+			// A frame goes on while the tablet sends nothing
+			Stopwatch frame = Stopwatch.StartNew();
 			Player.step(null);
+			Assert.InRange(frame.ElapsedMilliseconds, 0, 500);
 			Assert.Contains("Waiting for bluetooth connection..", GUI.labels);
 			tablet.Write(Encoding.ASCII.GetBytes("btinterface"));
-			Player.step(null);
+			until(() => !GUI.labels.Contains("Waiting for bluetooth connection.."));
 			Assert.DoesNotContain("Waiting for bluetooth connection..", GUI.labels);
 			tablet.Write(Encoding.ASCII.GetBytes("u"));
+			until(() => Robot.commandInt != 0);
 			act(null);
 			byte[] sense = new byte[64];
 			Assert.Equal("6,2|", Encoding.ASCII.GetString(sense, 0, tablet.Read(sense, 0, sense.Length)));

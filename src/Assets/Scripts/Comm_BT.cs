@@ -26,6 +26,7 @@ public class Comm_BT : MonoBehaviour {
 	private static NetworkStream theStream;
 	private static StreamWriter theWriter;
 	private static StreamReader theReader;
+	private static System.Threading.Tasks.Task<string> lineRead; // line on its way from the algorithm
 	
 	
 	// mode 0 = Bluetooth
@@ -54,7 +55,7 @@ public class Comm_BT : MonoBehaviour {
 	void Update () {
 		try{
 			// Read bluetooth command
-			if(mode==0){
+			if(mode==0 && sp.BytesToRead > 0){
 				
 				int bytesToRead = sp.Read(buffer, 0, buffer.Length);			
 				command =  System.Text.Encoding.ASCII.GetString(buffer,0,bytesToRead);
@@ -127,8 +128,8 @@ public class Comm_BT : MonoBehaviour {
 				}
 			}
 			// Algorithm connection mode
-			else if(mode==3){
-				command = readSocket().Trim();
+			else if(mode==3 && (command = readSocket()) != null){
+				command = command.Trim();
 				
 				// Set to waiting if algo disconnects
 				connectedMode = 1;
@@ -318,6 +319,7 @@ public class Comm_BT : MonoBehaviour {
 			theStream = mySocket.GetStream();
 			theWriter = new StreamWriter(theStream);	
 			theReader = new StreamReader(theStream);
+			lineRead = null;
 			socketReady = true;
 		}
 		catch (System.Exception e) {
@@ -335,6 +337,7 @@ public class Comm_BT : MonoBehaviour {
 			theStream = mySocket.GetStream();
 			theWriter = new StreamWriter(theStream);	
 			theReader = new StreamReader(theStream);
+			lineRead = null;
 			socketReady = true;
 
 		}
@@ -354,9 +357,15 @@ public class Comm_BT : MonoBehaviour {
 		theWriter.Flush();
 	}
 	
-	// Read String
+	// Read String (null until a whole line has come, so that the frame does not wait for it)
 	public string readSocket() {
-		return theReader.ReadLine();
+		if (lineRead == null)
+			lineRead = theReader.ReadLineAsync();
+		if (!lineRead.IsCompleted)
+			return null;
+		string line = lineRead.Result;
+		lineRead = null;
+		return line;
 	}
 	
 	// Close socket (ON APPLICATION QUIT)

@@ -68,10 +68,10 @@ public class Robot : MonoBehaviour {
 			frameCount+=1;
 		}
 		else{
-			//Front Sense
-			Sense180 ();
 			// Set next sensor direction
 			setDirection (0);
+			//Front Sense
+			Sense180 ();
 			// Return to manual/bluetooth control mode
 			Comm_BT.mode = Comm_BT.returnMode;
 			frameCount = 0;
@@ -85,10 +85,10 @@ public class Robot : MonoBehaviour {
 			frameCount+=1;
 		}	
 		else{
-			// Front Sense
-			Sense180 ();
 			// Set next sensor direction
 			setDirection (1);
+			// Front Sense
+			Sense180 ();
 			// Return to manual/bluetooth control mode
 			Comm_BT.mode = Comm_BT.returnMode;
 			frameCount = 0;
