@@ -131,8 +131,7 @@ public class Robot : MonoBehaviour {
 				sensorHit.collider.renderer.material.SetColor ("_Color", new Color(1f,0f,0f,1f));
 				
 				// Get obstacle x, z
-				Vector3 temp = sensorHit.transform.position;
-				distance0 = temp.x;
+				distance0 = sensorHit.transform.position.x;
 				distance1 = sensorHit.transform.position.z;
 				
 				// Shift back by 8.5
@@ -174,8 +173,7 @@ public class Robot : MonoBehaviour {
 			// Obstacle detected (Note that Basket ball has no renderer)
 			if(hitObject.renderer && hitObject.name == "Obstacle(Clone)"){
 				// Get obstacle x, z
-				Vector3 temp = hitObject.transform.position;
-				distance0 = temp.x;
+				distance0 = hitObject.transform.position.x;
 				distance1 = hitObject.transform.position.z;
 				// Account for offset
 				distance1 += 8.5f;
@@ -243,10 +241,8 @@ public class Robot : MonoBehaviour {
 	// Update the robot's sensor position.
 	// Use setDirection(0) when turning ACW!, vice versa.
 	private void setDirection(int dir){
-		int mDir = dir;
-
 		// Rotated ACW; model: (0,0) => (0,1)
-		if(mDir==0){
+		if(dir==0){
 			if(direction=="front"){
 				direction = "left";
 				return;
@@ -265,7 +261,7 @@ public class Robot : MonoBehaviour {
 			}
 		}
 		// Rotated CW;  model: (0,0) => (1,0)
-		else if(mDir==1){
+		else if(dir==1){
 			if(direction=="front"){
 				direction = "right";
 				return;
