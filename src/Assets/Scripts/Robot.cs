@@ -113,8 +113,8 @@ public class Robot : MonoBehaviour {
 	
 	// Front sensor
 	public void rangeSense(){
-		float distance0;
-		float distance1;
+		float obstacleX;
+		float obstacleZ;
 		
 		// Sense data to send to algo
 		string frontSense = string.Empty;
@@ -131,17 +131,17 @@ public class Robot : MonoBehaviour {
 				sensorHit.collider.renderer.material.SetColor ("_Color", new Color(1f,0f,0f,1f));
 				
 				// Get obstacle x, z
-				distance0 = sensorHit.transform.position.x;
-				distance1 = sensorHit.transform.position.z;
+				obstacleX = sensorHit.transform.position.x;
+				obstacleZ = sensorHit.transform.position.z;
 				
 				// Shift back by 8.5
-				distance1 += 8.5f;
-				distance1 += 2;
-				distance0 += 8;
-				distance0 += 2;
+				obstacleZ += 8.5f;
+				obstacleZ += 2;
+				obstacleX += 8;
+				obstacleX += 2;
 
 				// Format output
-				frontSense = frontSense + distance1.ToString() + ","+ distance0.ToString() + "|";
+				frontSense = frontSense + obstacleZ.ToString() + ","+ obstacleX.ToString() + "|";
 
 			} // if has renderer
 		} // end of for loop
@@ -160,8 +160,8 @@ public class Robot : MonoBehaviour {
 	// Front, Left, Right, Back sensor (For reaction testing)
 	public void Sense180(){				
 		// Calculate obstacle x/z
-		float distance0;
-		float distance1;
+		float obstacleX;
+		float obstacleZ;
 
 		// Get obstacles in sensor range
 		Collider[] hitColliders = Physics.OverlapSphere(transform.position, 3);
@@ -173,13 +173,13 @@ public class Robot : MonoBehaviour {
 			// Obstacle detected (Note that Basket ball has no renderer)
 			if(hitObject.renderer && hitObject.name == "Obstacle(Clone)"){
 				// Get obstacle x, z
-				distance0 = hitObject.transform.position.x;
-				distance1 = hitObject.transform.position.z;
+				obstacleX = hitObject.transform.position.x;
+				obstacleZ = hitObject.transform.position.z;
 				// Account for offset
-				distance1 += 8.5f;
-				distance1 += 2;
-				distance0 += 8;
-				distance0 += 2;
+				obstacleZ += 8.5f;
+				obstacleZ += 2;
+				obstacleX += 8;
+				obstacleX += 2;
 				
 				// Sense only obstacle in front
 				if(direction=="front"){
@@ -189,7 +189,7 @@ public class Robot : MonoBehaviour {
 						// transparent Green
 						hitObject.collider.renderer.material.SetColor ("_Color", new Color(0,1f,0,1f));
 						// Get data (APPEND is not an oversight)
-						frontSense = frontSense + distance1.ToString() + ","+ distance0.ToString() + "|";
+						frontSense = frontSense + obstacleZ.ToString() + ","+ obstacleX.ToString() + "|";
 					}
 				}
 				else if(direction=="left"){
@@ -199,7 +199,7 @@ public class Robot : MonoBehaviour {
 						// transparent Green
 						hitObject.collider.renderer.material.SetColor ("_Color", new Color(0,1f,0,1f));
 						// Get data
-						frontSense = frontSense + distance1.ToString() + ","+ distance0.ToString() + "|";
+						frontSense = frontSense + obstacleZ.ToString() + ","+ obstacleX.ToString() + "|";
 					}
 				}
 				else if(direction=="right"){
@@ -209,7 +209,7 @@ public class Robot : MonoBehaviour {
 						// transparent Green
 						hitObject.collider.renderer.material.SetColor ("_Color", new Color(0,1f,0,1f));
 						// Get data
-						frontSense = frontSense + distance1.ToString() + ","+ distance0.ToString() + "|";
+						frontSense = frontSense + obstacleZ.ToString() + ","+ obstacleX.ToString() + "|";
 					}
 				}
 				else if(direction=="back"){
@@ -219,7 +219,7 @@ public class Robot : MonoBehaviour {
 						// transparent Green
 						hitObject.collider.renderer.material.SetColor ("_Color", new Color(0,1f,0,1f));
 						// Get data
-						frontSense = frontSense + distance1.ToString() + ","+ distance0.ToString() + "|";
+						frontSense = frontSense + obstacleZ.ToString() + ","+ obstacleX.ToString() + "|";
 					}
 				}
 		
