@@ -57,8 +57,8 @@ public class Comm_BT : MonoBehaviour {
 			// Read bluetooth command
 			if(mode==0 && sp.BytesToRead > 0){
 				
-				int bytesToRead = sp.Read(buffer, 0, buffer.Length);			
-				command =  System.Text.Encoding.ASCII.GetString(buffer,0,bytesToRead);
+				int bytesRead = sp.Read(buffer, 0, buffer.Length);			
+				command =  System.Text.Encoding.ASCII.GetString(buffer,0,bytesRead);
 				
 				// check if android connected (to stop reading incase disconnect)
 				if(command == "btinterface"){
@@ -181,9 +181,9 @@ public class Comm_BT : MonoBehaviour {
 		// LOAD MAP BUTTON
 		if(GUI.Button(new Rect(0,0,150,30), "Load Map From File")){
 			// Destroy existing map
-			GameObject Temp;
-			while((Temp = GameObject.Find("Obstacle(Clone)")) != null){
-				DestroyImmediate(Temp);
+			GameObject oldObstacle;
+			while((oldObstacle = GameObject.Find("Obstacle(Clone)")) != null){
+				DestroyImmediate(oldObstacle);
 			}
 			// Load new map
 			loadFile();
@@ -271,14 +271,14 @@ public class Comm_BT : MonoBehaviour {
 		string line;
 		string ch;
 		
-		FileInfo ChangeF = new FileInfo("Map.txt"); //Input file name.
-		StreamReader StreamReader = ChangeF.OpenText();
+		FileInfo mapFile = new FileInfo("Map.txt"); //Input file name.
+		StreamReader reader = mapFile.OpenText();
 		
 		int i =0;
 		
 		do
 		{
-			line = StreamReader.ReadLine();  
+			line = reader.ReadLine();  
 			if(line == null)
 			{
 				break;
@@ -296,7 +296,7 @@ public class Comm_BT : MonoBehaviour {
 			
 		}while(line != null);
 		
-		StreamReader.Close();
+		reader.Close();
 	} // end of function
 	
 	// Send front sensor output to algorithm side
