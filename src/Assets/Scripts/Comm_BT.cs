@@ -352,8 +352,7 @@ public class Comm_BT : MonoBehaviour {
 		if (!socketReady)
 			return;
 		// Add \r\n so that algorithm python can recv a string and send it back
-		string tmpString = theLine + "\r\n";
-		theWriter.Write(tmpString);
+		theWriter.Write(theLine + "\r\n");
 		theWriter.Flush();
 	}
 	
