@@ -10,17 +10,19 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Xunit;
 
-// Each job through the player's scene and frame step; one class, as the scripts share static state
-public class Jobs : IDisposable {
+// Each mode and action through the player's scene and frame step; one class, as the scripts share static state
+public class SimulatorTests : IDisposable {
 	// Line i, character j -> (-9+i, -9.5+j). From the start (-8, -8.5): (1,5) ahead, 4 away, then 3 after
 	// a move; (1,12) ahead, 11 away; (3,1) to the right. Around (-1, -1.5): (8,10), (10,8), (8,6), (6,8)
 	static string[] map = { "", "0000010000001", "", "01", "", "", "000000001", "", "00000010001", "", "000000001" };
 	Comm_BT comm;
 	Transform robot;
 
-	public Jobs(){
+	public SimulatorTests(){
 		Directory.SetCurrentDirectory(Directory.CreateTempSubdirectory().FullName);
 		File.WriteAllLines("Map.txt", map);
+		// A new run starts with no command (Restart leaves its 6 behind)
+		Robot.commandInt = 0;
 		comm = Player.buildScene();
 		robot = comm.robot.transform;
 	}
